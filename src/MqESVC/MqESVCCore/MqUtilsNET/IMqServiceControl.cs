@@ -1,0 +1,7 @@
+namespace MqUtilsNET
+{
+    public interface IMqServiceControl
+    {
+        void StopService();
+    }
+}
