@@ -45,13 +45,14 @@ namespace MqESVC.Tests
         {
             engine.EvaluatorThreadRunning = true;
             Process(0);
+            Assert.Equal("urgent", Saved("1").GetAttribute("priority"));
             Assert.False(Saved("1").HasAttribute("owner"));
             Assert.Equal("low", Saved("2").GetAttribute("priority"));
             Assert.Equal("low", Saved("3").GetAttribute("priority"));
 
             // A second pass queues nothing that was queued before
             string desk = Path.Combine(folder, "desk.xml");
-            File.WriteAllText(desk, File.ReadAllText(desk).Replace("urgent", "low"));
+            File.WriteAllText(desk, File.ReadAllText(desk).Replace("priority=\"urgent\"", "priority=\"low\""));
             Process(0);
             Assert.Equal("low", Saved("1").GetAttribute("priority"));
         }

@@ -19,7 +19,7 @@ namespace MqESVC.Tests
             File.WriteAllText(Path.Combine(folder, "desk.xml"), "<project features='SLAEscalation'><sla id='1' name='Gold' active='true'>"
                 + "<rule minutes='10' field='priority' value='high'/><rule minutes='30' field='priority' value='urgent'/><rule minutes='600' field='owner' value='manager'/></sla>"
                 + "<sla id='2' name='Old' active='false'><rule minutes='0' field='priority' value='high'/></sla>"
-                + "<issue id='1' sla='1' opened='" + opened + "' priority='low'/><issue id='2' sla='1' opened='" + opened + "' closed='" + opened + "' priority='low'/>"
+                + "<issue id='1' sla='1' opened='" + opened + "' priority='low'/><issue id='2' sla='1' opened='" + opened + "' closed='" + opened + "' age='45' priority='low'/>"
                 + "<issue id='3' sla='2' opened='" + opened + "' priority='low'/></project>");
             File.WriteAllText(Path.Combine(folder, "plain.xml"), "<project><issue id='1' sla='1' opened='" + opened + "'/></project>");
             return folder;
