@@ -72,10 +72,10 @@ namespace MqEvaluatorCore
                     profiler.Start("InitializeCensus");
                     MqCensusSessionCore session = new MqCensusSessionCore();
 
-                    VNLogonInfoFile logFile = new VNLogonInfoFile(VNLogonInfoFile.GetServiceLogonInfoFile());
+                    VNLogonInfoFile logonInfoFile = new VNLogonInfoFile(VNLogonInfoFile.GetServiceLogonInfoFile());
 
                     MqEventLog.LogInformation("MqEvaluatorEngine.StartEvaluator Opening trusted session.", MqEventLog.EventLogLevel.Profiler);
-                    if (session.OpenTrustedSession(logFile.User, logFile.CenSessionFile, "<SERVICE_KEY>"))
+                    if (session.OpenTrustedSession(logonInfoFile.User, logonInfoFile.CenSessionFile, "<SERVICE_KEY>"))
                     {
                         // MQAB-1090
                         int frequency = Constants.DefaultFrequency;
