@@ -105,7 +105,7 @@ namespace MqEvaluatorCore
 
                     profiler.Start("GC.Collect");
                     session.CloseSession();
-                    System.GC.Collect();
+                    GC.Collect();
                     profiler.Stop();
 
                     // Calculate the time spent, wish if clock changes could make evaluator go crazy.
@@ -205,8 +205,8 @@ namespace MqEvaluatorCore
         {
             try
             {
-                var postSaveUpdate = new MqRulesNET.MqPostSaveUpdate(project.Session, project);
-                postSaveUpdate.DoPostSaveUpdate(MqRulesNET.MqPostSaveUpdate.CenPostSaveUpdateType.Evaluator);
+                var postSaveUpdate = new MqPostSaveUpdate(project.Session, project);
+                postSaveUpdate.DoPostSaveUpdate(MqPostSaveUpdate.CenPostSaveUpdateType.Evaluator);
             }
             catch (Exception ex)
             {
