@@ -12,7 +12,7 @@ namespace MqEvaluatorCore
         public static readonly string CenServiceFile = @"CenService.xml";
         public static readonly string zNameSpace = "z";
         public static readonly string zNameSpaceValue = "#RowsetSchema";
-        public static readonly string xpathSessionData = "// z:row";
+        public static readonly string xpathSessionData = "//z:row";
         public static readonly string zUserName = "tUser";
         public static readonly string zPassword = "tPsw";
         public static readonly string xSessionInfo = "tSessionInfo";
